@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PersonalFinance.Entity {
+    public class Scheduler {
+        private static int loop = 0;
+        private ScheduledItemService schsrv;
+        private PaymentService paymentsrv;
+        private EntityContext ctx;
+
+        public Scheduler(EntityContext ctx) {
+            if (loop < 1) {
+                paymentsrv = new PaymentService(ctx);
+                schsrv = new ScheduledItemService(ctx);
+                this.ctx = ctx;
+
+                Daily();
+                Weekly();
+                Monthly();
+                Quartely();
+                Biannually();
+                Yearly();
+                loop++;
+            }
+        }
+
+        private void Daily() {
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse) < DateTime.Now && i.Frequency == Frequency.Daily));
+            if (list.Count > 0) {
+                ScheduledPayment[] arr = list.ToArray();
+                for (int i = 0; i < list.Count; i++) {
+                    Payment chkA = arr[i].ToPayment();
+                    chkA.User = arr[i].User;
+                    paymentsrv.AddPayment(chkA);
+                    arr[i].LastUse = DateTime.Now;
+                    ctx.SaveChanges();
+                }
+            }
+        }
+
+        private void Weekly() {
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => (i.LastUse.Date <= DateTime.Now.Date.AddDays(-7)) && i.Frequency == Frequency.Weekly);
+            if (list.Count > 0) {
+                ScheduledPayment[] arr = list.ToArray();
+                for (int i = 0; i < list.Count; i++) {
+                    Payment chkA = arr[i].ToPayment();
+                    chkA.User = arr[i].User;
+                    paymentsrv.AddPayment(chkA);
+                    arr[i].LastUse = DateTime.Now;
+                    ctx.SaveChanges();
+                }
+            }
+        }
+
+        private void Monthly() {
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year * 12 + i.LastUse.Month) < DateTime.Now.Year * 12 + DateTime.Now.Month && i.Frequency == Frequency.Monthly));
+            if (list.Count > 0) {
+                ScheduledPayment[] arr = list.ToArray();
+                for (int i = 0; i < list.Count; i++) {
+                    Payment chkA = arr[i].ToPayment();
+                    chkA.User = arr[i].User;
+                    paymentsrv.AddPayment(chkA);
+                    arr[i].LastUse = DateTime.Now;
+                    ctx.SaveChanges();
+                }
+            }
+        }
+
+        private void Quartely() {
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year * 12 + i.LastUse.Month) < DateTime.Now.Year * 12 + DateTime.Now.Month - 3 && i.Frequency == Frequency.Quarterly));
+            if (list.Count > 0) {
+                ScheduledPayment[] arr = list.ToArray();
+                for (int i = 0; i < list.Count; i++) {
+                    Payment chkA = arr[i].ToPayment();
+                    chkA.User = arr[i].User;
+                    paymentsrv.AddPayment(chkA);
+                    arr[i].LastUse = DateTime.Now;
+                    ctx.SaveChanges();
+                }
+            }
+        }
+
+        private void Biannually() {
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year * 12 + i.LastUse.Month) < DateTime.Now.Year * 12 + DateTime.Now.Month - 6 && i.Frequency == Frequency.Biannually));
+            if (list.Count > 0) {
+                ScheduledPayment[] arr = list.ToArray();
+                for (int i = 0; i < list.Count; i++) {
+                    Payment chkA = arr[i].ToPayment();
+                    chkA.User = arr[i].User;
+                    paymentsrv.AddPayment(chkA);
+                    arr[i].LastUse = DateTime.Now;
+                    ctx.SaveChanges();
+                }
+            }
+        }
+
+        private void Yearly() {
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year) < DateTime.Now.Year && i.Frequency == Frequency.Yearly));
+            if (list.Count > 0) {
+                ScheduledPayment[] arr = list.ToArray();
+                for (int i = 0; i < list.Count; i++) {
+                    Payment chkA = arr[i].ToPayment();
+                    chkA.User = arr[i].User;
+                    paymentsrv.AddPayment(chkA);
+                    arr[i].LastUse = DateTime.Now;
+                    ctx.SaveChanges();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace PersonalFinance.DataRepository
+{
+    public class TransactionTagProvider : EntityProvider<TransactionTag>
+    {
+    }
+}
