@@ -80,7 +80,7 @@ namespace PersonalFinance.Core
 
             this.ProcessTags(user, tran, tags);
 
-            tran.TransactionTypeEnum = TransactionTypeEnum.Basic;
+            tran.TransactionTypeEnum = TransactionTypeEnum.Normal;
             this.Provider.UpdateOrInsertEntity(tran);
 
             if (difference != 0)

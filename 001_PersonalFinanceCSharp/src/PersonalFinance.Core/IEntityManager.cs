@@ -1,0 +1,9 @@
+using PersonalFinance.DataRepository;
+
+namespace PersonalFinance.Core
+{
+    public interface IEntityManager
+    {
+        void Initialize(RepositoryContext context = null);
+    }
+}
