@@ -35,17 +35,23 @@ namespace EntityFramework.Npgsql
             return ((PrimitiveType)(enumType != null ? enumType.UnderlyingType : type.EdmType)).PrimitiveTypeKind;
         }
 
+        // The bounded length of a type, or null where it has none or an unbounded one.
+        internal static int? MaxLength(TypeUsage type)
+        {
+            Facet maxLength;
+            return type.Facets.TryGetValue("MaxLength", false, out maxLength) ? maxLength.Value as int? : null;
+        }
+
         // A string with a bounded length maps to the type with a length, any other to its plain type.
         private static TypeUsage Map(TypeUsage from, PrimitiveType plain, PrimitiveType bounded)
         {
-            Facet maxLength;
             if (plain == null || Kind(from) != PrimitiveTypeKind.String)
             {
                 return TypeUsage.CreateDefaultTypeUsage(plain);
             }
 
-            return from.Facets.TryGetValue("MaxLength", false, out maxLength) && maxLength.Value is int
-                ? TypeUsage.CreateStringTypeUsage(bounded, true, false, (int)maxLength.Value)
+            return MaxLength(from).HasValue
+                ? TypeUsage.CreateStringTypeUsage(bounded, true, false, MaxLength(from).Value)
                 : TypeUsage.CreateStringTypeUsage(plain, true, false);
         }
     }

@@ -88,9 +88,8 @@ namespace EntityFramework.Npgsql
 
         private static string TypeName(TypeUsage type)
         {
-            Facet maxLength;
-            return type.EdmType.Name + (type.Facets.TryGetValue("MaxLength", false, out maxLength) && maxLength.Value is int
-                ? "(" + maxLength.Value + ")" : "");
+            var maxLength = NpgsqlProviderManifest.MaxLength(type);
+            return type.EdmType.Name + (maxLength.HasValue ? "(" + maxLength + ")" : "");
         }
 
         private static string DatabaseName(DbConnection connection)
