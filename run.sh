@@ -3,10 +3,15 @@
 set -e
 cd "$(dirname "$0")"
 
-packages="mono-complete postgresql"
+packages="mono-complete postgresql locales"
 if ! dpkg -s $packages >/dev/null 2>&1; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y $packages
+fi
+# The console programs run under cs_CZ.UTF-8.
+if ! locale -a | grep -qx cs_CZ.utf8; then
+    sed -i 's/^# *cs_CZ.UTF-8 UTF-8/cs_CZ.UTF-8 UTF-8/' /etc/locale.gen
+    locale-gen
 fi
 
 service postgresql start

@@ -11,6 +11,7 @@ namespace PersonalFinance
         static void Main(string[] args)
         {
             System.Data.Entity.Database.SetInitializer<EntityContext>(new EntityContextInit());
+            new Scheduler(ctx);
 
 
             PrintPayments();

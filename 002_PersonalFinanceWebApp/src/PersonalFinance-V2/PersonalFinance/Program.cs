@@ -11,6 +11,7 @@ namespace PersonalFinance {
 
         static void Main(string[] args) {
             Database.SetInitializer<EntityContext>(new EntityContextInit());
+            new Scheduler(ctx);
             PrintPayments();
             PrintUsers();
             PrintScheduled();

@@ -84,7 +84,7 @@ namespace PersonalFinance {
             return _context.ScheduledPayments.FirstOrDefault(i => i.ScheduledItemId == id);
         }
         public ScheduledPayment UpdateScheduledItems(ScheduledPayment p) {
-            _context.ScheduledPayments.Add(p);
+            _context.Entry(p).State = System.Data.Entity.EntityState.Modified;
             _context.SaveChanges();
             return p;
         }

@@ -53,7 +53,7 @@ namespace PersonalFinance {
             return _context.Payments.FirstOrDefault(i => i.PaymentId == id);
         } // End Function: GetPayment
         public Payment UpdatePayment(Payment p) {
-            _context.Payments.Add(p);
+            _context.Entry(p).State = EntityState.Modified;
             _context.SaveChanges();
             return p;
         }

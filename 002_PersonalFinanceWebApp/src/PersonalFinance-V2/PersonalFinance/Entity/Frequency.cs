@@ -1,0 +1,5 @@
+namespace PersonalFinance.Entity {
+    public enum Frequency {
+        Once, Daily, Weekly, Monthly, Quarterly, Biannually, Yearly
+    }
+}

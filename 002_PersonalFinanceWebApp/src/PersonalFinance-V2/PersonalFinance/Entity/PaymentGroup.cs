@@ -1,0 +1,5 @@
+namespace PersonalFinance.Entity {
+    public enum PaymentGroup {
+        Family, Personal, Private
+    }
+}
