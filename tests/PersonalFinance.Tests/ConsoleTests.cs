@@ -8,6 +8,9 @@ using System.Reflection;
 using PersonalFinance.Entity;
 using Xunit;
 
+// The tests share the console and the databases: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PersonalFinance.Tests
 {
     // PersonalFinance-V2 and ConsolePersonalFinance, each test on a freshly seeded EntityContext database.
