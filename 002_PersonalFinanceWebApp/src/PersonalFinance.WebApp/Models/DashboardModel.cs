@@ -6,7 +6,7 @@ namespace PersonalFinance.Models
 {
     public class DashboardViewModel
     {
-        public IEnumerable<TagViewModel> Tags { get; set; }
+        public List<TagViewModel> Tags { get; set; }
 
         public IEnumerable<AccountViewModel> Accounts { get; set; }
 

@@ -1,0 +1,16 @@
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+
+namespace PersonalFinance
+{
+    public class MvcApplication : HttpApplication
+    {
+        protected void Application_Start()
+        {
+            RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}",
+                new { controller = "Home", action = "Index", id = UrlParameter.Optional });
+        }
+    }
+}
