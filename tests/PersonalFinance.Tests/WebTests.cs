@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
@@ -82,10 +83,32 @@ namespace PersonalFinance.Tests
             Assert.Equal(action + " " + controller, values["action"] + " " + values["controller"]);
         }
 
+        private static Account NewAccount(UserContext user, string name, int balance)
+        {
+            return new AccountManager().UpdateOrInsertAccount(user, new Account { AccountName = name, AccountInitialBalance = balance, AccountCurrentBalance = balance });
+        }
+
+        // Saves a transaction through the form: a negative amount is an outcome.
+        private static ActionResult SaveTransaction(HttpContextBase context, int? accountID, int amount, string date, string tags)
+        {
+            var model = new TransactionEditModel { AccountID = accountID, Amount = Math.Abs(amount), Type = amount < 0 ? TransactionTypeViewEnum.Outcome : TransactionTypeViewEnum.Income, Date = date, TagNames = tags };
+            return Post<TransactionController>(context, model, c => c.Edit(model));
+        }
+
+        private static string Balances(UserContext user)
+        {
+            return string.Join(" ", new AccountManager().GetAccounts(user).ToList().Select(x => x.AccountCurrentBalance));
+        }
+
+        private static string[] Rows(DataTable table)
+        {
+            return table.Rows.Cast<DataRow>().Select(x => string.Join(" ", x.ItemArray)).ToArray();
+        }
+
         [Fact]
         public void ScreensNeedSignIn()
         {
-            foreach (Type type in new[] { typeof(HomeController), typeof(AccountController), typeof(TagController) })
+            foreach (Type type in new[] { typeof(HomeController), typeof(AccountController), typeof(TagController), typeof(TransactionController) })
             {
                 var anonymous = new FakeHttpContext { User = new GenericPrincipal(new GenericIdentity(""), null) };
                 var context = new AuthorizationContext(new ControllerContext(anonymous, new RouteData(), (Controller)Activator.CreateInstance(type)),
@@ -205,6 +228,78 @@ namespace PersonalFinance.Tests
             Assert.Equal(new object[] { TransactionTypeViewEnum.Outcome, 120, "05. 03. 2026", "Běžný" }, new object[] { view.Type, view.Amount, view.Date, view.AccountName });
             Assert.Equal(new[] { "Auto" }, view.Tags);
             Assert.Equal(TransactionTypeViewEnum.Income, TransactionController.GetViewModel(new Transaction { Account = account }, tags).Type);
+        }
+    
+        [Fact]
+        public void TransactionsCreateEditAndDeleteMoveBalances()
+        {
+            UserContext user = NewUser();
+            FakeHttpContext context = SignedIn(user);
+            int current = NewAccount(user, "Běžný", 1000).AccountID;
+            int savings = NewAccount(user, "Spořicí", 500).AccountID;
+            AssertRedirect("Index", null, SaveTransaction(context, current, 2000, "01. 12. 2026", "Výplata"));
+            SaveTransaction(context, current, -300, "03. 12. 2026", "Jídlo, Obchod");
+            SaveTransaction(context, savings, -100, "04.12.2026", "Auto");
+            Assert.Equal("2700 400", Balances(user));
+
+            var list = (IEnumerable<TransactionViewModel>)((ViewResult)Controller<TransactionController>(context).Index()).Model;
+            var edit = (TransactionEditModel)((ViewResult)Controller<TransactionController>(context).Edit(list.Single(x => x.Amount == 300).ID)).Model;
+            Assert.Equal("Outcome Jídlo, Obchod 03. 12. 2026 4", edit.Type + " " + edit.TagNames + " " + edit.Date + " " + edit.UsersTags.Count());
+            edit.Amount = 500;
+            edit.TagNames = "Obchod, Drogerie";
+            Post<TransactionController>(context, edit, c => c.Edit(edit));
+            Assert.Equal("2500 400", Balances(user));
+            Controller<TransactionController>(context).Delete(list.Single(x => x.Amount == 100).ID);
+            Assert.Equal("2500 500", Balances(user));
+
+            list = (IEnumerable<TransactionViewModel>)((ViewResult)Controller<TransactionController>(context).Index()).Model;
+            Assert.Equal(new[] { "Běžný Outcome 500 Drogerie;Obchod", "Běžný Income 2000 Výplata" }, list.Select(x => x.AccountName + " " + x.Type + " " + x.Amount + " " + string.Join(";", x.Tags)));
+        }
+
+        [Fact]
+        public void TransactionFormRefusesMissingAccountBadDateAndNegativeAmount()
+        {
+            UserContext user = NewUser();
+            FakeHttpContext context = SignedIn(user);
+            int account = NewAccount(user, "Běžný", 1000).AccountID;
+            Assert.Equal(new[] { "Vyberte účet." }, Errors(SaveTransaction(context, null, 10, "01. 12. 2026", null)));
+            Assert.Equal(new[] { "Špatný formát data." }, Errors(SaveTransaction(context, account, 10, "2026-12-01", null)));
+            Assert.Equal(new[] { "Špatný formát data." }, Errors(SaveTransaction(context, account, 10, "31. 02. 2026", null)));
+            var negative = new TransactionEditModel { AccountID = account, Amount = -10, Date = "01. 12. 2026" };
+            ActionResult result = Post<TransactionController>(context, negative, c => c.Edit(negative));
+            Assert.Equal(new[] { "Částka musí být kladná." }, Errors(result));
+            Assert.Single(((TransactionEditModel)((ViewResult)result).Model).UserAccounts);
+            Assert.Equal("1000", Balances(user));
+        }
+
+        [Fact]
+        public void DashboardContentShowsTheChosenTransactionsAndTheirSums()
+        {
+            UserContext user = NewUser();
+            FakeHttpContext context = SignedIn(user);
+            int current = NewAccount(user, "Běžný", 10000).AccountID;
+            int savings = NewAccount(user, "Spořicí", 5000).AccountID;
+            SaveTransaction(context, current, -100, "20. 11. 2026", "Auto");
+            SaveTransaction(context, current, 20000, "01. 12. 2026", "Výplata");
+            SaveTransaction(context, current, -1800, "03. 12. 2026", "Obchod, Drogerie");
+            SaveTransaction(context, savings, -300, "04. 12. 2026", "Auto");
+            SaveTransaction(context, current, -200, "06. 12. 2026", "");
+            var tags = new TagManager().GetTags(user).ToList();
+
+            var request = new DashboardContentRequestModel { StartDate = "02. 12. 2026", EndDate = "10. 12. 2026", Accounts = current + ";" + savings, Tags = tags.Single(x => x.TagName == "Obchod").TagID + ";-1" };
+            var model = (DashboardContentViewModel)((ViewResult)Controller<HomeController>(context).Content(request)).Model;
+            Assert.Empty(model.Incomes);
+            Assert.Equal(new int?[] { 200, 1800 }, model.Outcomes.Select(x => x.Amount));
+            Assert.Equal(new[] { "Běžný 29900 27900 -2000", "Spořicí 5000 4700 -300", "Celkem 34900 32600 -2300" }, Rows(model.TableAccountsBalance));
+            Assert.Equal("27900 4700 32600", string.Join(" ", model.GraphAccountsBalance.Rows.Cast<DataRow>().Last().ItemArray.Skip(1)));
+            Assert.Equal(new[] { "Drogerie 1800", "Obchod 1800", "Bez štítku 200" }, Rows(model.GraphDataTags));
+            Assert.Equal(new[] { "Obchod 1800", "Bez štítku 200" }, Rows(model.GraphDataCategoryTags));
+            Assert.Equal("0 2000 -2000", model.IncomesOutcomesStats.Incomes + " " + model.IncomesOutcomesStats.Outcomes + " " + model.IncomesOutcomesStats.Balance);
+
+            request = new DashboardContentRequestModel { StartDate = "01. 11. 2026", EndDate = "10. 12. 2026", Accounts = current.ToString(), Tags = string.Join(";", tags.Where(x => x.TagName == "Auto" || x.TagName == "Výplata").Select(x => x.TagID)) };
+            model = (DashboardContentViewModel)((ViewResult)Controller<HomeController>(context).Content(request)).Model;
+            Assert.Equal("20000 | 100", string.Join(" ", model.Incomes.Select(x => x.Amount)) + " | " + string.Join(" ", model.Outcomes.Select(x => x.Amount)));
+            Assert.Equal(new[] { "Běžný 10000 27900 17900" }, Rows(model.TableAccountsBalance));
         }
     }
 }
