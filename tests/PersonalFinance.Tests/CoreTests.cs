@@ -23,6 +23,11 @@ namespace PersonalFinance.Tests
             Assert.True(new AuthenticationService().RegisterUser(name, "heslo123").Succeeded);
             return UserContext.Create(new GenericIdentity(name));
         }
+
+        protected static Account NewAccount(UserContext user, string name, int balance)
+        {
+            return new AccountManager().UpdateOrInsertAccount(user, new Account { AccountName = name, AccountInitialBalance = balance, AccountCurrentBalance = balance });
+        }
     }
 
     public class AuthenticationServiceTests : DatabaseTest
@@ -113,11 +118,6 @@ namespace PersonalFinance.Tests
             return manager;
         }
 
-        private Account AddAccount(string name)
-        {
-            return new AccountManager().UpdateOrInsertAccount(this.user, new Account { AccountName = name, AccountInitialBalance = 1000, AccountCurrentBalance = 1000 });
-        }
-
         private int Balance(Account account)
         {
             return new AccountManager().GetAccount(this.user, account.AccountID).AccountCurrentBalance;
@@ -131,7 +131,7 @@ namespace PersonalFinance.Tests
         [Fact]
         public void InsertUpdateAndDelete()
         {
-            var account = this.AddAccount("Běžný");
+            var account = NewAccount(this.user, "Běžný", 1000);
             var manager = this.NewManager();
 
             var tran = manager.UpdateOrInsertTransaction(this.user, new Transaction { AccountID = account.AccountID, TransactionAmount = -300, TransactionDate = DateTime.Today }, new[] { "jídlo", "obchod" });
@@ -159,8 +159,8 @@ namespace PersonalFinance.Tests
         [Fact]
         public void FiltersByDatesAccountsAndTags()
         {
-            var first = this.AddAccount("A");
-            var second = this.AddAccount("B");
+            var first = NewAccount(this.user, "A", 1000);
+            var second = NewAccount(this.user, "B", 1000);
             var manager = this.NewManager();
             var day = new DateTime(2020, 5, 10);
             manager.UpdateOrInsertTransaction(this.user, new Transaction { AccountID = first.AccountID, TransactionAmount = 1, TransactionDate = day }, new[] { "x" });
@@ -180,7 +180,7 @@ namespace PersonalFinance.Tests
         [Fact]
         public void DeletingTagOrAccountKeepsDataConsistent()
         {
-            var account = this.AddAccount("A");
+            var account = NewAccount(this.user, "A", 1000);
             var tran = this.NewManager().UpdateOrInsertTransaction(this.user, new Transaction { AccountID = account.AccountID, TransactionAmount = 5, TransactionDate = DateTime.Today }, new[] { "x" });
 
             var tagManager = new TagManager();

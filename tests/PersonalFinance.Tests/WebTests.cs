@@ -83,11 +83,6 @@ namespace PersonalFinance.Tests
             Assert.Equal(action + " " + controller, values["action"] + " " + values["controller"]);
         }
 
-        private static Account NewAccount(UserContext user, string name, int balance)
-        {
-            return new AccountManager().UpdateOrInsertAccount(user, new Account { AccountName = name, AccountInitialBalance = balance, AccountCurrentBalance = balance });
-        }
-
         // Saves a transaction through the form: a negative amount is an outcome.
         private static ActionResult SaveTransaction(HttpContextBase context, int? accountID, int amount, string date, string tags)
         {
