@@ -145,11 +145,17 @@ namespace PersonalFinance.Tests
             var edit = this.NewManager();
             stored = edit.GetTransaction(this.user, tran.TransactionID);
             stored.TransactionAmount = -500;
-            edit.UpdateOrInsertTransaction(this.user, stored, new[] { "obchod", "drogerie" }, -300);
+            edit.UpdateOrInsertTransaction(this.user, stored, new[] { "obchod", "u 'Nováků'" }, -300);
             Assert.Equal(500, this.Balance(account));
+            edit = this.NewManager();
+            stored = edit.GetTransaction(this.user, tran.TransactionID);
+            int[] links = stored.TransactionTags.Select(x => x.TransactionTagID).OrderBy(x => x).ToArray();
+            edit.UpdateOrInsertTransaction(this.user, stored, new[] { "obchod", "u 'Nováků'" }, -500);
             stored = this.NewManager().GetTransaction(this.user, tran.TransactionID);
+            Assert.Equal(links, stored.TransactionTags.Select(x => x.TransactionTagID).OrderBy(x => x).ToArray());
             Assert.Equal("obchod", stored.Tag.TagName);
-            Assert.Equal(new[] { "drogerie", "obchod" }, stored.TransactionTags.Select(x => x.Tag.TagName).OrderBy(x => x).ToArray());
+            Assert.Equal(new[] { "obchod", "u \"Nováků\"" }, stored.TransactionTags.Select(x => x.Tag.TagName).OrderBy(x => x).ToArray());
+            Assert.Equal(3, new TagManager().GetTags(this.user).Count());
 
             this.NewManager().DeleteTransaction(this.user, tran.TransactionID);
             Assert.Equal(1000, this.Balance(account));

@@ -23,6 +23,7 @@ namespace PersonalFinance.Core
 
         public Tag GetTag(UserContext user, string name)
         {
+            name = name.Replace('\'', '"');
             return this.GetTags(user).FirstOrDefault(x => x.TagName == name);
         }
 

@@ -116,7 +116,7 @@ namespace PersonalFinance.Core
         {
             if (tran.TransactionTags.Count > 0)
             {
-                var toDelete = tran.TransactionTags.Where(x => tags == null || tags.Contains(x.Tag.TagName) == false).ToList();
+                var toDelete = tran.TransactionTags.Where(x => tags == null || tags.Select(t => t.Replace('\'', '"')).Contains(x.Tag.TagName) == false).ToList();
 
                 foreach (var tagToDelete in toDelete)
                 {
