@@ -73,20 +73,22 @@ namespace PersonalFinance.Tests
         public void SchedulerMakesPaymentsOfDueItemsOnly()
         {
             DateTime now = DateTime.Now;
+            DateTime? none = null, ended = DateTime.Today.AddDays(-1);
             var items = new[]
             {
-                (Frequency.Daily, now.AddMinutes(-1), true), (Frequency.Daily, now.AddHours(1), false),
-                (Frequency.Weekly, now.AddDays(-7), true), (Frequency.Weekly, now.AddDays(-6), false),
-                (Frequency.Monthly, now.AddMonths(-1), true), (Frequency.Monthly, now, false),
-                (Frequency.Quarterly, now.AddMonths(-4), true), (Frequency.Quarterly, now.AddMonths(-3), false),
-                (Frequency.Biannually, now.AddMonths(-7), true), (Frequency.Biannually, now.AddMonths(-6), false),
-                (Frequency.Yearly, now.AddYears(-1), true), (Frequency.Yearly, now, false),
+                (Frequency.Daily, now.AddDays(-1), none, true), (Frequency.Daily, DateTime.Today, none, false),
+                (Frequency.Weekly, now.AddDays(-7), none, true), (Frequency.Weekly, now.AddDays(-6), none, false),
+                (Frequency.Monthly, now.AddMonths(-1), none, true), (Frequency.Monthly, now, none, false),
+                (Frequency.Quarterly, now.AddMonths(-3), none, true), (Frequency.Quarterly, now.AddMonths(-2), none, false),
+                (Frequency.Biannually, now.AddMonths(-6), none, true), (Frequency.Biannually, now.AddMonths(-5), none, false),
+                (Frequency.Yearly, now.AddYears(-1), none, true), (Frequency.Yearly, now, none, false),
+                (Frequency.Monthly, now.AddMonths(-1), ended, false),
             };
             User user = ctx.Users.Single(u => u.Login == "Andy");
             var service = new ScheduledItemService(ctx);
-            var scheduled = items.Select(i => service.AddScheduledItem(new ScheduledPayment
+            var scheduled = items.Select((i, n) => service.AddScheduledItem(new ScheduledPayment
             {
-                Frequency = i.Item1, LastUse = i.Item2, Price = 100, Purpose = i.Item1 + (i.Item3 ? " due" : " not due"), User = user
+                Frequency = i.Item1, LastUse = i.Item2, Until = i.Item3, Price = 100, Purpose = n + (i.Item4 ? " due" : " not due"), User = user
             })).ToList();
 
             new Scheduler(ctx);
@@ -95,12 +97,13 @@ namespace PersonalFinance.Tests
             {
                 string[] made = fresh.Payments.Where(p => p.User.UserId == user.UserId && p.Price == 100)
                     .Select(p => p.Purpose).ToArray();
-                Assert.Equal(items.Where(i => i.Item3).Select(i => i.Item1 + " due").OrderBy(p => p), made.OrderBy(p => p));
-                foreach (var i in items)
+                Assert.Equal(Enumerable.Range(0, items.Length).Where(n => items[n].Item4).Select(n => n + " due").OrderBy(p => p), made.OrderBy(p => p));
+                for (int n = 0; n < items.Length; n++)
                 {
-                    string purpose = i.Item1 + (i.Item3 ? " due" : " not due");
+                    var i = items[n];
+                    string purpose = n + (i.Item4 ? " due" : " not due");
                     ScheduledPayment stored = fresh.ScheduledPayments.Single(s => s.Purpose == purpose);
-                    Assert.True(i.Item3 ? stored.LastUse >= now : Math.Abs((stored.LastUse - i.Item2).TotalSeconds) < 1, stored.Purpose);
+                    Assert.True(i.Item4 ? stored.LastUse >= now : Math.Abs((stored.LastUse - i.Item2).TotalSeconds) < 1, stored.Purpose);
                 }
             }
         }
@@ -168,6 +171,10 @@ namespace PersonalFinance.Tests
             var user = new User("heslo123");
             Assert.True(user.ComparePassword("heslo123"));
             Assert.False(user.ComparePassword("heslo124"));
+            using (var fresh = new EntityContext())
+            {
+                Assert.True(fresh.Users.Single(u => u.Login == "Andy").ComparePassword("aarrgh"));
+            }
             Assert.Throws<ArgumentOutOfRangeException>(() => new Payment { Price = -1 });
         }
     }

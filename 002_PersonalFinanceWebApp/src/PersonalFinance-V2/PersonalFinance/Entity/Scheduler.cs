@@ -26,7 +26,7 @@ namespace PersonalFinance.Entity {
         }
 
         private void Daily() {
-            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse) < DateTime.Now && i.Frequency == Frequency.Daily));
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Date) < DateTime.Now.Date && i.Frequency == Frequency.Daily && (i.Until == null || i.Until >= DateTime.Today)));
             if (list.Count > 0) {
                 ScheduledPayment[] arr = list.ToArray();
                 for (int i = 0; i < list.Count; i++) {
@@ -40,7 +40,7 @@ namespace PersonalFinance.Entity {
         }
 
         private void Weekly() {
-            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => (i.LastUse.Date <= DateTime.Now.Date.AddDays(-7)) && i.Frequency == Frequency.Weekly);
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => (i.LastUse.Date <= DateTime.Now.Date.AddDays(-7)) && i.Frequency == Frequency.Weekly && (i.Until == null || i.Until >= DateTime.Today));
             if (list.Count > 0) {
                 ScheduledPayment[] arr = list.ToArray();
                 for (int i = 0; i < list.Count; i++) {
@@ -54,7 +54,7 @@ namespace PersonalFinance.Entity {
         }
 
         private void Monthly() {
-            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year * 12 + i.LastUse.Month) < DateTime.Now.Year * 12 + DateTime.Now.Month && i.Frequency == Frequency.Monthly));
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year * 12 + i.LastUse.Month) < DateTime.Now.Year * 12 + DateTime.Now.Month && i.Frequency == Frequency.Monthly && (i.Until == null || i.Until >= DateTime.Today)));
             if (list.Count > 0) {
                 ScheduledPayment[] arr = list.ToArray();
                 for (int i = 0; i < list.Count; i++) {
@@ -68,7 +68,7 @@ namespace PersonalFinance.Entity {
         }
 
         private void Quartely() {
-            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year * 12 + i.LastUse.Month) < DateTime.Now.Year * 12 + DateTime.Now.Month - 3 && i.Frequency == Frequency.Quarterly));
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year * 12 + i.LastUse.Month) <= DateTime.Now.Year * 12 + DateTime.Now.Month - 3 && i.Frequency == Frequency.Quarterly && (i.Until == null || i.Until >= DateTime.Today)));
             if (list.Count > 0) {
                 ScheduledPayment[] arr = list.ToArray();
                 for (int i = 0; i < list.Count; i++) {
@@ -82,7 +82,7 @@ namespace PersonalFinance.Entity {
         }
 
         private void Biannually() {
-            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year * 12 + i.LastUse.Month) < DateTime.Now.Year * 12 + DateTime.Now.Month - 6 && i.Frequency == Frequency.Biannually));
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year * 12 + i.LastUse.Month) <= DateTime.Now.Year * 12 + DateTime.Now.Month - 6 && i.Frequency == Frequency.Biannually && (i.Until == null || i.Until >= DateTime.Today)));
             if (list.Count > 0) {
                 ScheduledPayment[] arr = list.ToArray();
                 for (int i = 0; i < list.Count; i++) {
@@ -96,7 +96,7 @@ namespace PersonalFinance.Entity {
         }
 
         private void Yearly() {
-            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year) < DateTime.Now.Year && i.Frequency == Frequency.Yearly));
+            List<ScheduledPayment> list = schsrv.GetAllScheduledItems().FindAll(i => ((i.LastUse.Year) < DateTime.Now.Year && i.Frequency == Frequency.Yearly && (i.Until == null || i.Until >= DateTime.Today)));
             if (list.Count > 0) {
                 ScheduledPayment[] arr = list.ToArray();
                 for (int i = 0; i < list.Count; i++) {

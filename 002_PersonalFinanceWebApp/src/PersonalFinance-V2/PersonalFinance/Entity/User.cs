@@ -63,6 +63,9 @@ namespace PersonalFinance {
             get {
                 return password;
             }
+            private set {
+                password = value;
+            }
         }
 
         public string Name {
