@@ -31,9 +31,9 @@ namespace PersonalFinance.Core
 
         public void DeleteAccount(UserContext user, int id)
         {
-            Account tran = this.GetAccount(user, id);
+            Account account = this.GetAccount(user, id);
 
-            this.Provider.DeleteEntity(tran);
+            this.Provider.DeleteEntity(account);
         }
     }
 }

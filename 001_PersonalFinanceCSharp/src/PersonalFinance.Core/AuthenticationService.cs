@@ -26,9 +26,8 @@ namespace PersonalFinance.Core
             if (user != null)
             {
                 var claim = new Claim(ClaimTypes.Name, userName);
-                ClaimsIdentity claimIden = new ClaimsIdentity(new List<Claim>() { claim },
+                return new ClaimsIdentity(new List<Claim>() { claim },
                     authType, ClaimTypes.Name, ClaimTypes.Role);
-                return claimIden;
             }
 
             return null;
@@ -70,14 +69,11 @@ namespace PersonalFinance.Core
 
         private string GetPasswordHash(string password)
         {
-            string hash = String.Empty;
             SHA512 provider = SHA512.Create();
 
             var bytes = provider.ComputeHash(Encoding.UTF8.GetBytes(password.Insert(password.Length / 2, salt)));
 
-            hash = BitConverter.ToString(bytes);
-
-            return hash;
+            return BitConverter.ToString(bytes);
         }
 
     }
