@@ -36,7 +36,7 @@ namespace PersonalFinance.Controllers
                     { Name = x.TagName, ID = x.TagID }
                 )
                 .ToList();
-            model.Tags.Add(new TagViewModel() { Name = "Bez štítku", ID = -1 });
+            model.Tags.Add(new TagViewModel() { Name = Constants.TagNameNoTag, ID = -1 });
             model.Accounts = EntityManager<AccountManager, AccountProvider>
                 .New()
                 .GetAccounts(UserContext)
@@ -58,8 +58,8 @@ namespace PersonalFinance.Controllers
             {
                 Accounts = string.Join(";", model.Accounts.Select(x => x.ID)),
                 Tags = string.Join(";", model.Tags.Select(x => x.ID)),
-                EndDate = DateTime.Now.Date.ToString("dd. MM. yyyy"),
-                StartDate = DateTime.Now.Date.AddDays(-30).ToString("dd. MM. yyyy")
+                EndDate = DateTime.Now.Date.ToString(Constants.DateFormat),
+                StartDate = DateTime.Now.Date.AddDays(-30).ToString(Constants.DateFormat)
             };
 
             return View(model);
@@ -76,15 +76,13 @@ namespace PersonalFinance.Controllers
 
             if (!string.IsNullOrEmpty(request.StartDate))
             {
-                DateTime startDate = DateTime.ParseExact(request.StartDate, "dd. MM. yyyy",
-                    System.Globalization.CultureInfo.InvariantCulture);
-                from = startDate.Date;
+                from = DateTime.ParseExact(request.StartDate, Constants.DateFormat,
+                    System.Globalization.CultureInfo.InvariantCulture).Date;
             }
             if (!string.IsNullOrEmpty(request.EndDate))
             {
-                DateTime endDate = DateTime.ParseExact(request.EndDate, "dd. MM. yyyy",
-                    System.Globalization.CultureInfo.InvariantCulture);
-                to = endDate.Date.AddDays(1);
+                to = DateTime.ParseExact(request.EndDate, Constants.DateFormat,
+                    System.Globalization.CultureInfo.InvariantCulture).Date.AddDays(1);
             }
             if (!string.IsNullOrEmpty(request.Tags))
             {
@@ -134,7 +132,7 @@ namespace PersonalFinance.Controllers
         {
             DataTable tableInitialFinalBalance = new DataTable();
             DataTable tableAccountBalance = new DataTable();
-            bool yesAll = accounts.Count > 1;
+            bool showTotal = accounts.Count > 1;
 
             tableInitialFinalBalance.Columns.Add(new DataColumn("Den", typeof(DateTime)));
             foreach (Account account in accounts)
@@ -142,7 +140,7 @@ namespace PersonalFinance.Controllers
                 tableInitialFinalBalance.Columns.Add(new DataColumn(account.AccountName, typeof(int)));
             }
 
-            if (yesAll)
+            if (showTotal)
             {
                 tableInitialFinalBalance.Columns.Add(new DataColumn("Celkem", typeof(int)));
             }
@@ -214,7 +212,7 @@ namespace PersonalFinance.Controllers
                     accountBalanceOriginal - accountBalance);
             }
 
-            if (yesAll)
+            if (showTotal)
             {
                 int initialAll = accountBalances.Sum(x => x.Value);
                 int finalAll = accountBalancesOriginal.Sum(x => x.Value);
@@ -223,7 +221,7 @@ namespace PersonalFinance.Controllers
 
             foreach (var grouped in balances.GroupBy(x => x.Date).OrderBy(x => x.Key))
             {
-                var row = new object[accounts.Count + (yesAll ? 2 : 1)];
+                var row = new object[accounts.Count + (showTotal ? 2 : 1)];
                 row[0] = grouped.Key;
 
                 int allSum = 0;
@@ -242,7 +240,7 @@ namespace PersonalFinance.Controllers
                     allSum += currentBalance;
                 }
 
-                if (yesAll)
+                if (showTotal)
                 {
                     row[accounts.Count + 1] = allSum;
                 }
@@ -301,15 +299,13 @@ namespace PersonalFinance.Controllers
                 table.Rows.Add(to, 0, 0, 0);
             }
 
-            var dashboardIO = new IncomesOutcomesStats()
+            model.IncomesOutcomesStats = new IncomesOutcomesStats()
             {
                 GraphIncomesOutcomes = table,
                 Incomes = incomes,
                 Outcomes = outcomes,
                 Balance = incomes - outcomes
             };
-
-            model.IncomesOutcomesStats = dashboardIO;
         }
 
         private void PrepareTagsGraphData(DashboardContentViewModel model, IEnumerable<Transaction> transactions,
@@ -361,7 +357,7 @@ namespace PersonalFinance.Controllers
                 int sumNoTag = noTags.Sum(x => Math.Abs(x.TransactionAmount));
                 if (sumNoTag > 0)
                 {
-                    var noTag = new TagAmount() { Tag = "Bez štítku", Amount = sumNoTag };
+                    var noTag = new TagAmount() { Tag = Constants.TagNameNoTag, Amount = sumNoTag };
                     tags.Add(noTag);
                     categoryTags.Add(noTag);
                 }
