@@ -6,7 +6,7 @@ namespace PersonalFinance
     class Program
     {
         public static EntityContext ctx = new EntityContext();
-        public static UserService usrsrvc = new UserService(ctx);
+        public static UserService userService = new UserService(ctx);
 
         static void Main(string[] args)
         {
@@ -19,12 +19,12 @@ namespace PersonalFinance
             PrintScheduled();
 
             PrintInfo("delete user vith ID=5");
-            usrsrvc.DeleteUser(5);
+            userService.DeleteUser(5);
             PrintUsers();
 
             PrintInfo("add two new users");
-            User u1 = usrsrvc.AddUser(new User("aarrgh") { Login = "Login1", Name = "Jmeno1", Lastname = "Prijmeni1", Sex = Sex.Male}  );
-            User u2 = usrsrvc.AddUser(new User("aarrgh") { Login = "Login2", Name = "Jmeno2", Lastname = "Prijmeni2", Sex = Sex.Female }  );
+            userService.AddUser(new User("aarrgh") { Login = "Login1", Name = "Jmeno1", Lastname = "Prijmeni1", Sex = Sex.Male}  );
+            userService.AddUser(new User("aarrgh") { Login = "Login2", Name = "Jmeno2", Lastname = "Prijmeni2", Sex = Sex.Female }  );
             PrintUsers();
 
             Console.ReadLine();
@@ -59,9 +59,9 @@ namespace PersonalFinance
             Console.ForegroundColor = ConsoleColor.Magenta;
             Console.WriteLine("\n===SCHEDULED ITEMS===");
             Console.ForegroundColor = ConsoleColor.White;
-            foreach (var u in ctx.ScheduledPayments)
+            foreach (var item in ctx.ScheduledPayments)
             {
-                Console.WriteLine(u);
+                Console.WriteLine(item);
             }
         }
 
@@ -72,9 +72,9 @@ namespace PersonalFinance
             Console.ForegroundColor = ConsoleColor.Cyan;
             Console.WriteLine("===PAYMENTS===");
             Console.ForegroundColor = ConsoleColor.White;
-            foreach (var u in ctx.Payments)
+            foreach (var payment in ctx.Payments)
             {
-                Console.WriteLine(u);                
+                Console.WriteLine(payment);                
             }
         }
 

@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 namespace PersonalFinance {
     class Program {
         static public EntityContext ctx = new EntityContext();
-        static public UserService usrsrvc = new UserService(ctx);
+        static public UserService userService = new UserService(ctx);
 
         static void Main(string[] args) {
             Database.SetInitializer<EntityContext>(new EntityContextInit());
@@ -17,12 +17,12 @@ namespace PersonalFinance {
             PrintScheduled();
 
             PrintInfo("delete user vith ID=5");
-            usrsrvc.DeleteUser(5);
+            userService.DeleteUser(5);
             PrintUsers();
 
             PrintInfo("add two new users");
-            User u1 = usrsrvc.AddUser(new User("aarrgh") { Login = "Login1", Name = "Jmeno1", Lastname = "Prijmeni1", Sex = Sex.Male });
-            User u2 = usrsrvc.AddUser(new User("aarrgh") { Login = "Login2", Name = "Jmeno2", Lastname = "Prijmeni2", Sex = Sex.Female });
+            userService.AddUser(new User("aarrgh") { Login = "Login1", Name = "Jmeno1", Lastname = "Prijmeni1", Sex = Sex.Male });
+            userService.AddUser(new User("aarrgh") { Login = "Login2", Name = "Jmeno2", Lastname = "Prijmeni2", Sex = Sex.Female });
             PrintUsers();
 
             Console.ReadLine();

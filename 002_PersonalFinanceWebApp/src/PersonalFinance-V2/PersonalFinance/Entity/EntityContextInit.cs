@@ -24,9 +24,6 @@ namespace PersonalFinance {
 
         // inicializace uživatelů s payments
         public List<User> GetInitUserList(List<Payment> paymentList, List<ScheduledPayment> scheduledPaymentList) {
-            Payment[] arrPay = paymentList.ToArray();
-            ScheduledPayment[] arrSchPay = scheduledPaymentList.ToArray();
-
             User u1 = new User("aarrgh") {
                 UserId = 1,
                 Login = "Kuba",
@@ -34,11 +31,11 @@ namespace PersonalFinance {
                 Lastname = "Svoboda",
                 Sex = Sex.Male
             };
-            u1.AddPayment(arrPay[0]);
-            u1.AddPayment(arrPay[1]);
-            u1.AddPayment(arrPay[7]);
-            u1.AddScheduledPayment(arrSchPay[0]);
-            u1.AddScheduledPayment(arrSchPay[1]);
+            u1.AddPayment(paymentList[0]);
+            u1.AddPayment(paymentList[1]);
+            u1.AddPayment(paymentList[7]);
+            u1.AddScheduledPayment(scheduledPaymentList[0]);
+            u1.AddScheduledPayment(scheduledPaymentList[1]);
             User u2 = new User("aarrgh") {
                 UserId = 2,
                 Login = "Marketka",
@@ -46,9 +43,9 @@ namespace PersonalFinance {
                 Lastname = "Veselá",
                 Sex = Sex.Female
             };
-            u2.AddPayment(arrPay[2]);
-            u2.AddPayment(arrPay[3]);
-            u2.AddScheduledPayment(arrSchPay[2]);
+            u2.AddPayment(paymentList[2]);
+            u2.AddPayment(paymentList[3]);
+            u2.AddScheduledPayment(scheduledPaymentList[2]);
             // honzik
             User u3 = new User("aarrgh") {
                 UserId = 3,
@@ -57,7 +54,7 @@ namespace PersonalFinance {
                 Lastname = "Novák",
                 Sex = Sex.Male
             };
-            u3.AddPayment(arrPay[4]);
+            u3.AddPayment(paymentList[4]);
             // andy
             User u4 = new User("aarrgh") {
                 UserId = 4,
@@ -66,7 +63,7 @@ namespace PersonalFinance {
                 Lastname = "Nováková",
                 Sex = Sex.Female
             };
-            u4.AddPayment(arrPay[5]);
+            u4.AddPayment(paymentList[5]);
 
             User u5 = new User("aarrgh") {
                 UserId = 5,
@@ -75,7 +72,7 @@ namespace PersonalFinance {
                 Lastname = "Doe",
                 Sex = Sex.Male
             };
-            u5.AddPayment(arrPay[6]);
+            u5.AddPayment(paymentList[6]);
 
             return new List<User>() { u1, u2, u3, u4, u5 };
         }

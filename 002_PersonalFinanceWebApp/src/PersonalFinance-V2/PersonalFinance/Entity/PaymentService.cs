@@ -51,7 +51,7 @@ namespace PersonalFinance {
 
         public Payment GetPayment(int id) {
             return _context.Payments.FirstOrDefault(i => i.PaymentId == id);
-        } // End Function: GetPayment
+        }
         public Payment UpdatePayment(Payment p) {
             _context.Entry(p).State = EntityState.Modified;
             _context.SaveChanges();
